@@ -200,6 +200,8 @@ namespace Resto.Front.Api.CalraLix.Tests
                 front.Host.Add("Pizza", 400);
                 front.Identify(2);
                 front.Host.ToPaymentScreen();
+                // The spend was made before the payment came off the order.
+                Valleto.BonusPay(front.Data.response.id, front.Data.session.session_id);
                 front.Host.RemovePayment();
                 front.Host.Close();
                 Assert.Equal(32000, front.Card.balance);
