@@ -21,11 +21,12 @@ namespace Resto.Front.Api.CalraLix.Tests
         public const string Url = "http://127.0.0.1:5091/qring-iiko/";
         private readonly TextWriter console = Console.Out;
         private readonly StringWriter output = new StringWriter();
+        private readonly Server server;
 
         public Front(string dataPath = null)
         {
             Console.SetOut(output);
-            Server = new Server(Url, new List<Guest> { Card, Phone });
+            server = new Server(Url, new List<Guest> { Card, Phone });
             Properties.Settings.Default["server"] = Url;
             Host = new Host(dataPath ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), Cashier);
             Plugin = new CalraLix();
@@ -34,7 +35,6 @@ namespace Resto.Front.Api.CalraLix.Tests
         public Cashier Cashier { get; } = new Cashier();
         public Guest Card { get; } = new Guest { card = "1001", balance = 30000 };
         public Guest Phone { get; } = new Guest { phone = "+79000000002", balance = 10000 };
-        public Server Server { get; }
         public Host Host { get; }
         public CalraLix Plugin { get; set; }
         public string Output => output.ToString();
@@ -51,7 +51,7 @@ namespace Resto.Front.Api.CalraLix.Tests
         public void Dispose()
         {
             Plugin.Dispose();
-            Server.Dispose();
+            server.Dispose();
             Console.SetOut(console);
         }
     }
