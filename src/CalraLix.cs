@@ -348,6 +348,9 @@ namespace Resto.Front.Api.CalraLix
                 }
 
                 Response pay = Valleto.Pay(order.response.id, order.session.session_id);
+                // A failed or unanswered settlement leaves the order unprocessed, so a reprint
+                // settles it again.
+                if (pay == null || pay.code != "OK") return null;
                 order.processed = true;
                 Storage.Save();
 

@@ -14,7 +14,8 @@ namespace Resto.Front.Api.CalraLix
       
         /// <summary>
         /// Skips deleted items. A product item gives one line; a compound item gives one line per
-        /// present component, each with its own modifiers and, for both, the common modifiers.
+        /// present component, each with its own modifiers; the common modifiers, priced once for the
+        /// whole item, go with the primary component only.
         /// </summary>
         public static List<Item> GetPositions(IOrder order)
         {

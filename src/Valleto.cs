@@ -77,7 +77,8 @@ namespace Resto.Front.Api.CalraLix
                 var stream = ex.Response?.GetResponseStream();
                 if(stream != null)
                 {
-                    var result = new StreamReader(stream).ReadToEnd();
+                    string result;
+                    using (var reader = new StreamReader(stream)) result = reader.ReadToEnd();
                     PluginContext.Log.Info(result);
                     return result;
                 }

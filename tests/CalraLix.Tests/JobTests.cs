@@ -211,6 +211,16 @@ namespace Resto.Front.Api.CalraLix.Tests
                 front.Host.Close();
                 Assert.Equal(32000, front.Card.balance);
                 Assert.DoesNotContain("VALLETO", front.Output.Substring(printed));
+
+                // A settlement left unanswered is made by the next print.
+                front.Host.New();
+                front.Host.Add("Tea", 100);
+                front.Identify(1);
+                Properties.Settings.Default["server"] = "http://127.0.0.1:5093/";
+                front.Host.Close();
+                Properties.Settings.Default["server"] = Front.Url;
+                front.Host.Close();
+                Assert.Equal(32500, front.Card.balance);
             }
         }
 
