@@ -49,7 +49,7 @@ namespace Resto.Front.Api.CalraLix
                 // opens, so the amounts follow the current order contents.
                 subscriptions.Push(PluginContext.Notifications.NavigatingToPaymentScreen.Subscribe(NavigatingToPaymentScreen)); 
                 subscriptions.Push(PluginContext.Notifications.CashChequePrinting.Subscribe(CashChequePrinting));
-                subscriptions.Push(PluginContext.Notifications.BillChequePrinting.Subscribe(BillCheqiePrinting));
+                subscriptions.Push(PluginContext.Notifications.BillChequePrinting.Subscribe(BillChequePrinting));
                 // Watches order updates so a deleted order cancels its loyalty transaction.
                 subscriptions.Push(PluginContext.Notifications.OrderChanged.Subscribe(this)); 
 
@@ -87,7 +87,7 @@ namespace Resto.Front.Api.CalraLix
         /// Adds the balance block to the bill for orders with stored loyalty state; returns null
         /// otherwise, leaving the bill unchanged.
         /// </summary>
-        public BillCheque BillCheqiePrinting(Guid guid)
+        public BillCheque BillChequePrinting(Guid guid)
         {
             ValletoData order = Storage.GetData(guid);
 
@@ -241,26 +241,26 @@ namespace Resto.Front.Api.CalraLix
 
                 // Choice indexes match GetActions: 0 reset, 1 earn, 2 spend; "spend" appears only
                 // when charge is positive.
-                int chose = ctx.ViewManager.ShowChooserPopup(
+                int choice = ctx.ViewManager.ShowChooserPopup(
                     $"Общий баланс: {(decimal)order.response.bonuses.total / 100}\r\nМожно списать: {(decimal)order.response.bonuses.charge / 100}\r\nМожно начислить: {(decimal)order.response.bonuses.accrual / 100}\r\n{order.response.client_message}\r\nВыберите действие:",
                     GetActions(order.response.bonuses),
                     -1, ButtonWidth.Double);
 
                 // -1 means the chooser was dismissed; the current choice is kept.
-                if (chose == -1) return;
+                if (choice == -1) return;
 
-                if (chose == 0) 
+                if (choice == 0) 
                 {
                     Storage.RemoveData(ctx.Order.Id);
                     return;
                 }
 
-                if (chose == 1)
+                if (choice == 1)
                 {
                     order.withdraw = false;
                 }
 
-                if (chose == 2)
+                if (choice == 2)
                 {
                     order.withdraw = true;
                 }
@@ -354,32 +354,32 @@ namespace Resto.Front.Api.CalraLix
                 order.processed = true;
                 Storage.Save();
 
-                XElement beforeCheque = new XElement("doc");
+                XElement afterCheque = new XElement("doc");
 
-                beforeCheque.Add(new XElement("line", "*"));
+                afterCheque.Add(new XElement("line", "*"));
                 // Row types other than center, left and pair are skipped.
                 foreach (var item in pay.receipt_rows)
                 {
                     switch (item.type)
                     {
                         case "center":
-                            beforeCheque.Add(new XElement("center", item.text));
+                            afterCheque.Add(new XElement("center", item.text));
                             break;
                         case "left":
-                            beforeCheque.Add(new XElement("left", item.text));
+                            afterCheque.Add(new XElement("left", item.text));
                             break;
                         case "pair":
-                            beforeCheque.Add(new XElement("pair",
+                            afterCheque.Add(new XElement("pair",
                                 new XAttribute("left", item.left),
                                 new XAttribute("right", item.right)));
                             break;
                     }
                 }
-                beforeCheque.Add(new XElement("line", "*"));
+                afterCheque.Add(new XElement("line", "*"));
 
                 return new CashCheque
                 {
-                    AfterCheque = new XElement("center", beforeCheque)
+                    AfterCheque = new XElement("center", afterCheque)
                 };
             }
 

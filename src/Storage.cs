@@ -95,7 +95,7 @@ namespace Resto.Front.Api.CalraLix
             storage.Save();
         }
 
-        internal void RemoveAllata()
+        internal void RemoveAllData()
         {
             storage.RemoveAllData();
         }
