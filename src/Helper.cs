@@ -28,7 +28,7 @@ namespace Resto.Front.Api.CalraLix
                 {
                     var product = item as IOrderProductItem;
 
-                    var products = new Item
+                    var position = new Item
                     {
                         art = product.Product.Number.ToString(),
                         size = product.Size?.Name,
@@ -40,97 +40,97 @@ namespace Resto.Front.Api.CalraLix
                         modifiers = new List<Item>()
                     };
 
-                    foreach (var modifiear in product.AssignedModifiers)
+                    foreach (var modifier in product.AssignedModifiers)
                     {
-                        products.modifiers.Add(new Item
+                        position.modifiers.Add(new Item
                         {
-                            art = modifiear.Product.Number.ToString(),
-                            name = modifiear.Product.Name,
-                            id = modifiear.Product.Id.ToString(),
-                            price = (int)(modifiear.Price * 100),
-                            quantity = modifiear.Amount,
-                            discountedPrice = (int)((modifiear.ResultSum * 100) / modifiear.Amount)
+                            art = modifier.Product.Number.ToString(),
+                            name = modifier.Product.Name,
+                            id = modifier.Product.Id.ToString(),
+                            price = (int)(modifier.Price * 100),
+                            quantity = modifier.Amount,
+                            discountedPrice = (int)((modifier.ResultSum * 100) / modifier.Amount)
                         });
                     }
 
-                    positions.Add(products);
+                    positions.Add(position);
                 }
 
                 if (item is IOrderCompoundItem)
                 {
-                    var compund = item as IOrderCompoundItem;
+                    var compound = item as IOrderCompoundItem;
 
-                    if (compund.PrimaryComponent != null)
+                    if (compound.PrimaryComponent != null)
                     {
-                        var products = new Item
+                        var position = new Item
                         {
-                            art = compund.PrimaryComponent.Product.Number.ToString(),
-                            size = compund.Size?.Name,
-                            name = compund.PrimaryComponent.Product.Name + (compund.Size == null ? "" : " " + compund.Size.Name),
-                            id = compund.PrimaryComponent.Product.Id.ToString(),
-                            price = (int)(compund.PrimaryComponent.Price * 100),
-                            quantity = compund.Amount,
-                            discountedPrice = (int)((compund.PrimaryComponent.ResultSum * 100) / compund.Amount),
+                            art = compound.PrimaryComponent.Product.Number.ToString(),
+                            size = compound.Size?.Name,
+                            name = compound.PrimaryComponent.Product.Name + (compound.Size == null ? "" : " " + compound.Size.Name),
+                            id = compound.PrimaryComponent.Product.Id.ToString(),
+                            price = (int)(compound.PrimaryComponent.Price * 100),
+                            quantity = compound.Amount,
+                            discountedPrice = (int)((compound.PrimaryComponent.ResultSum * 100) / compound.Amount),
                             modifiers = new List<Item>()
                         };
 
-                        foreach (var item2 in compund.PrimaryComponent.Modifiers)
+                        foreach (var modifier in compound.PrimaryComponent.Modifiers)
                         {
-                            products.modifiers.Add(new Item
+                            position.modifiers.Add(new Item
                             {
-                                art = item2.Product.Number.ToString(),
-                                name = item2.Product.Name,
-                                id = item2.Product.Id.ToString(),
-                                price = (int)(item2.Price * 100),
-                                quantity = item2.Amount,
-                                discountedPrice = (int)((item2.ResultSum * 100) / item2.Amount)
+                                art = modifier.Product.Number.ToString(),
+                                name = modifier.Product.Name,
+                                id = modifier.Product.Id.ToString(),
+                                price = (int)(modifier.Price * 100),
+                                quantity = modifier.Amount,
+                                discountedPrice = (int)((modifier.ResultSum * 100) / modifier.Amount)
                             });
                         }
 
-                        foreach (var item2 in compund.CommonModifiers)
+                        foreach (var modifier in compound.CommonModifiers)
                         {
-                            products.modifiers.Add(new Item
+                            position.modifiers.Add(new Item
                             {
-                                art = item2.Product.Number.ToString(),
-                                name = item2.Product.Name,
-                                id = item2.Product.Id.ToString(),
-                                price = (int)(item2.Price * 100),
-                                quantity = item2.Amount,
-                                discountedPrice = (int)((item2.ResultSum * 100) / item2.Amount)
+                                art = modifier.Product.Number.ToString(),
+                                name = modifier.Product.Name,
+                                id = modifier.Product.Id.ToString(),
+                                price = (int)(modifier.Price * 100),
+                                quantity = modifier.Amount,
+                                discountedPrice = (int)((modifier.ResultSum * 100) / modifier.Amount)
                             });
                         }
 
-                        positions.Add(products);
+                        positions.Add(position);
                     }
 
-                    if (compund.SecondaryComponent != null)
+                    if (compound.SecondaryComponent != null)
                     {
-                        var products = new Item
+                        var position = new Item
                         {
-                            art = compund.SecondaryComponent.Product.Number.ToString(),
-                            size = compund.Size?.Name,
-                            name = compund.SecondaryComponent.Product.Name + (compund.Size == null ? "" : " " + compund.Size.Name),
-                            id = compund.SecondaryComponent.Product.Id.ToString(),
-                            price = (int)(compund.SecondaryComponent.Price * 100),
-                            quantity = compund.Amount,
-                            discountedPrice = (int)((compund.SecondaryComponent.ResultSum * 100) / compund.Amount),
+                            art = compound.SecondaryComponent.Product.Number.ToString(),
+                            size = compound.Size?.Name,
+                            name = compound.SecondaryComponent.Product.Name + (compound.Size == null ? "" : " " + compound.Size.Name),
+                            id = compound.SecondaryComponent.Product.Id.ToString(),
+                            price = (int)(compound.SecondaryComponent.Price * 100),
+                            quantity = compound.Amount,
+                            discountedPrice = (int)((compound.SecondaryComponent.ResultSum * 100) / compound.Amount),
                             modifiers = new List<Item>()
                         };
 
-                        foreach (var item2 in compund.SecondaryComponent.Modifiers)
+                        foreach (var modifier in compound.SecondaryComponent.Modifiers)
                         {
-                            products.modifiers.Add(new Item
+                            position.modifiers.Add(new Item
                             {
-                                art = item2.Product.Number.ToString(),
-                                name = item2.Product.Name,
-                                id = item2.Product.Id.ToString(),
-                                price = (int)(item2.Price * 100),
-                                quantity = item2.Amount,
-                                discountedPrice = (int)((item2.ResultSum * 100) / item2.Amount)
+                                art = modifier.Product.Number.ToString(),
+                                name = modifier.Product.Name,
+                                id = modifier.Product.Id.ToString(),
+                                price = (int)(modifier.Price * 100),
+                                quantity = modifier.Amount,
+                                discountedPrice = (int)((modifier.ResultSum * 100) / modifier.Amount)
                             });
                         }
 
-                        positions.Add(products);
+                        positions.Add(position);
                     }
                 }
 

@@ -61,9 +61,9 @@ namespace Resto.Front.Api.CalraLix
                 else
                     CalraLix.SetType(paymentItem.Type, order.Id, (decimal)data.response.bonuses.charge / 100, (decimal)data.response.bonuses.charge / 100, (decimal)data.response.bonuses.charge / 100, operationService);
             }
-            catch(Exception exx)
+            catch(Exception ex)
             {
-                PluginContext.Log.Error(exx.ToString());
+                PluginContext.Log.Error(ex.ToString());
                 CalraLix.SetType(paymentItem.Type, order.Id, 0, 0, 0, operationService);
             }
         }
