@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Resto.Front.Api.CalraLix.Tests
 {
-    public class JobTests
+    public class PluginTests
     {
         private const string OtherUrl = "http://127.0.0.1:5092/qring-iiko/";
 
